@@ -1,0 +1,25 @@
+namespace MtnReset
+{
+    class Program
+    {
+        /// <summary>
+        /// The return value of execute is ignored, so the process exit code is always 0.
+        /// </summary>
+        static void Main(string[] args)
+        {
+            Executer ret = new Executer(args);
+            ret.execute();
+        }
+    }
+    
+
+    public static class CDefine
+    {
+        public const uint SUCCESS = 0x00000000;
+        public const uint ERR_FATAL_ERROR = 0xFFFFFFFF;
+        /// <summary>
+        /// The code logged for every caught exception in Executer.
+        /// </summary>
+        public const uint ERR_TRY_CATCH = 0x00010000;
+    }
+}
