@@ -39,9 +39,10 @@ namespace ResetTests
         [Fact]
         public void fnIsValidPath_MakesPathAbsoluteAndRejectsMalformedOne()
         {
-            string path = "a/b.txt";
+            // 他の試験が作業フォルダを移すので、作業フォルダに依らないパスで確かめる
+            string path = Path.Combine(Path.GetTempPath(), "a", "..", "b.txt");
             Assert.True(CommonFunc.fnIsValidPath(ref path));
-            Assert.Equal(Path.GetFullPath("a/b.txt"), path);
+            Assert.Equal(Path.Combine(Path.GetTempPath(), "b.txt"), path);
 
             string bad = "a\0b";
             Assert.False(CommonFunc.fnIsValidPath(ref bad));
