@@ -25,9 +25,10 @@ namespace MtnReset
         private string ArgFailSafeScript = "";  // コマンドライン引数から受け取るフェールセーフスクリプト
         private string ArgExecuteFile = "";       // コマンドライン引数から受け取る出力スクリプト
         /// <summary>
-        /// "/s" by default, so a run with no -m option shuts the computer down.
+        /// Empty without a -m option: the INI reset program list runs, or, with no list, the
+        /// computer shuts down.
         /// </summary>
-        private string ArgReset = "/s";          // コマンドライン引数から受け取るリセット系コマンド追加
+        private string ArgReset = "";          // コマンドライン引数から受け取るリセット系コマンド追加
         private Boolean _bIsAdmin = new bool();
         /// <summary>
         /// Command-line options are read before the INI file, but in execute the command-line value
@@ -78,7 +79,7 @@ namespace MtnReset
                             switch (strListNum)
                             {
                                 // "-" means no reset; any unknown mode keeps the previous value,
-                                // normally "/s".
+                                // normally empty.
                                 case "0": ArgReset = "-"; break;         // フェールセーフスクリプトのみ
                                 case "1": ArgReset = "/s"; break;        // シャットダウン実行
                                 case "2": ArgReset = "/r"; break;        // リブート実行
@@ -179,6 +180,10 @@ namespace MtnReset
             {
                 execExecuteFiles(_ResetPathList);
             }
+            else
+            {
+                execOSReset("/s");
+            }
 
             this._logSave.LogOutput(
                         LogSave.DBG2, LogSave.Function_StartEnd,
@@ -252,10 +257,12 @@ namespace MtnReset
                     CreateNoWindow = false
                 };
 
-                Process p = Process.Start(startInfo);
-                // Blocks until shutdown.exe returns, which happens after it has scheduled the
-                // shutdown or restart, not after the computer goes down.
-                p.WaitForExit();
+                using (Process p = Process.Start(startInfo))
+                {
+                    // Blocks until shutdown.exe returns, which happens after it has scheduled the
+                    // shutdown or restart, not after the computer goes down.
+                    p.WaitForExit();
+                }
 
                 //終了メッセージ
                 this._logSave.LogOutput(
@@ -287,21 +294,23 @@ namespace MtnReset
                         "ファイル名:" + CommonFunc.GetFileName() + ",Line:" + CommonFunc.GetLine() +
                         ",execExecuteFile開始");
 
-                System.Diagnostics.Process p =
-                    new System.Diagnostics.Process();
-                // UseShellExecute defaults to true on .NET Framework, so the path may also be a
-                // document or script opened by its file association.
-                p.StartInfo.FileName = path;
-
-                if (_bIsAdmin)
+                using (System.Diagnostics.Process p =
+                    new System.Diagnostics.Process())
                 {
-                    p.StartInfo.Verb = "RunAs";
-                }
+                    // UseShellExecute defaults to true on .NET Framework, so the path may also be a
+                    // document or script opened by its file association.
+                    p.StartInfo.FileName = path;
 
-                p.Start();
-                // Each program runs to the end before the next one starts; a program that hangs
-                // stops the whole sequence.
-                p.WaitForExit();
+                    if (_bIsAdmin)
+                    {
+                        p.StartInfo.Verb = "RunAs";
+                    }
+
+                    p.Start();
+                    // Each program runs to the end before the next one starts; a program that hangs
+                    // stops the whole sequence.
+                    p.WaitForExit();
+                }
 
                 //終了メッセージ
                 this._logSave.LogOutput(

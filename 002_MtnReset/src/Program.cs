@@ -3,12 +3,12 @@ namespace MtnReset
     class Program
     {
         /// <summary>
-        /// The return value of execute is ignored, so the process exit code is always 0.
+        /// The return value of execute is the process exit code.
         /// </summary>
-        static void Main(string[] args)
+        static int Main(string[] args)
         {
             Executer ret = new Executer(args);
-            ret.execute();
+            return ret.execute();
         }
     }
     

@@ -30,11 +30,11 @@ namespace ResetTests
         }
 
         [Fact]
-        public void Ini_ListsRunInOrderAndShutdownDefaultsToPowerOff()
+        public void Ini_ListsRunInOrderAndResetDefaultsToPowerOff()
         {
             using (var dir = new WorkDir())
             {
-                foreach (string name in new[] { "a", "b", "c" })
+                foreach (string name in new[] { "a", "b", "c", "d" })
                 {
                     dir.Script(name + ".sh", "echo " + name + " >> shutdown.txt");
                 }
@@ -43,6 +43,12 @@ namespace ResetTests
                     "[ExecuteFiles]\r\nNUM=1\r\n;1=./b.sh\r\n1=./c.sh ; remark\r\n");
                 dir.Run();
                 Assert.Equal(new[] { "a", "b", "c", "shutdown /s" }, dir.Lines("shutdown.txt"));
+
+                // -m が無ければ、INI のリセットプログラムが shutdown の代わりに動く
+                File.Delete(dir.File("shutdown.txt"));
+                File.AppendAllText(dir.File("MtnReset.ini"), "[OSResetExe]\r\nNum=1\r\n1=./d.sh\r\n");
+                dir.Run();
+                Assert.Equal(new[] { "a", "b", "c", "d" }, dir.Lines("shutdown.txt"));
             }
         }
 
