@@ -74,7 +74,7 @@ namespace ResetTests
         }
 
         [Fact]
-        public void ResetCommand_StartsMtnResetWithModeAndScriptFromTags()
+        public void ResetCommand_StartsMtnResetWithModeAndScriptFromTagsOrSetsErrorID()
         {
             using (var dir = new WorkDir())
             {
@@ -91,6 +91,11 @@ namespace ResetTests
 
                 Assert.True(WorkDir.WaitFor(() => dir.Lines("shutdown.txt").Length == 2));
                 Assert.Equal(new[] { "failsafe", "shutdown /r" }, dir.Lines("shutdown.txt"));
+
+                File.Delete(dir.File("MtnReset.exe"));
+                Assert.Equal(0, Send(dir, CDefine.EM_MAINTE_RESET, new byte[0]));
+                Assert.Equal(CDefine.ERR_NOT_START_PROCESS, (uint)RuntimeTag("ErrorID"));
+                Assert.True((bool)RuntimeTag("Error"));
             }
         }
 

@@ -25,6 +25,7 @@ namespace EgMReset
 
         /*初期化ステータス(0:Idle 1:init 2:InitRun 3:InitEnd)*/
         public byte InitState;
+        private object InitLock = new object();
 
         public MntTagCls ServiceIndRun;
         public MntTagCls ServiceIndStatus;
@@ -240,16 +241,25 @@ namespace EgMReset
                     this.ServiceIndLiveTimer.RefleshStart();
 
                     // A start request received during initialisation (state 2) is honoured here,
-                    // after setup, instead of inside MsgHandler.
-                    if (this.CheckInitRun() == true)
+                    // after setup, instead of inside MsgHandler. The lock keeps a start message
+                    // from landing between the check and the final state.
+                    lock (this.InitLock)
                     {
+                        if (this.CheckInitRun() == true)
+                        {
+                            this.SetInitStatus(3);
+                            // サービスの開始を受け入れるように
+                            this.StartService();
+                        }
+                        // Reached on both paths, so a deferred start and a normal completion both end
+                        // at state 3.
                         this.SetInitStatus(3);
-                        // サービスの開始を受け入れるように
-                        this.StartService();
                     }
-                    // Reached on both paths, so a deferred start and a normal completion both end
-                    // at state 3.
-                    this.SetInitStatus(3);
+                }
+                else
+                {
+                    PrintLog("ERR", "Failed to initialize. EgInit returned " + lRet.ToString());
+                    return -1;
                 }
                 return 0;
             }
@@ -385,15 +395,14 @@ namespace EgMReset
         /// </summary>
         public bool GetProperty()
         {
-            // Ret starts true and is only ORed, so this always returns true. Read failures show up
-            // only in the per-tag log.
+            // Ret starts true and is ANDed, so any read failure makes this return false.
             Boolean Ret = true;
 
             // Each default must box the tag's exact type: (byte)0 for BYTE, "" for STR, false for
             // BOOL. Otherwise the Value setter's cast throws.
-            Ret |= this.GetTagValueTagCls(ref this.Mode, (byte)0);
-            Ret |= this.GetTagValueTagCls(ref this.Reset_ScriptPath, "");
-            Ret |= this.GetTagValueTagCls(ref this.AutoRun, false);
+            Ret &= this.GetTagValueTagCls(ref this.Mode, (byte)0);
+            Ret &= this.GetTagValueTagCls(ref this.Reset_ScriptPath, "");
+            Ret &= this.GetTagValueTagCls(ref this.AutoRun, false);
 
             return Ret;
         }
@@ -692,16 +701,19 @@ namespace EgMReset
                      * サービス開始
                      **************************************/
                     case 102:
-                        // サービスの開始を受け入れる
-                        if (this.CheckInitEnd() == true)
+                        lock (this.InitLock)
                         {
-                            this.StartService();
-                        }
-                        else
-                        {
-                            // Defers the start; Startup calls StartService after setup when it
-                            // sees state 2.
-                            this.SetInitStatus(CDefine.INIT_STS_INITRUN);
+                            // サービスの開始を受け入れる
+                            if (this.CheckInitEnd() == true)
+                            {
+                                this.StartService();
+                            }
+                            else
+                            {
+                                // Defers the start; Startup calls StartService after setup when it
+                                // sees state 2.
+                                this.SetInitStatus(CDefine.INIT_STS_INITRUN);
+                            }
                         }
                         break;
                     /***************************************

@@ -47,7 +47,7 @@ namespace EgMReset
                 proc.Exited += new EventHandler(proc_Exited);
 
                 // Start throws when the file cannot be found, so that case lands in the catch
-                // below and is only logged; ErrorID is not set there.
+                // below, which sets ErrorID as well.
                 if (!proc.Start())
                 {
                     EGS.SetErrorID(CDefine.ERR_NOT_START_PROCESS);
@@ -57,11 +57,13 @@ namespace EgMReset
             }
             catch (Exception e)
             {
+                EGS.SetErrorID(CDefine.ERR_NOT_START_PROCESS);
                 EGS.PrintLog("ERR", "FATAL ERROR : {0}", MethodBase.GetCurrentMethod().Name + " : " + e.Message);
             }
         }
         public void proc_Exited(object sender, EventArgs e)
         {
+            ((Process)sender).Dispose();
         }
     }
 

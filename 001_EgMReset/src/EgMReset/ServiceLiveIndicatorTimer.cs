@@ -41,8 +41,7 @@ namespace EgMReset
             try
             {
                 // Stopping during the handler and restarting in finally stops ticks from
-                // overlapping if a write is slow. It also means RefleshStop called mid-tick is
-                // undone by the restart.
+                // overlapping if a write is slow. The restart is skipped once RefleshStop has run.
                 timer.Stop();
                 // The counter wraps from 4294967295 to 0 because unchecked arithmetic is the
                 // default.
@@ -68,7 +67,13 @@ namespace EgMReset
             }
             finally
             {
-                 timer.Start();
+                lock (this.RefleshLock)
+                {
+                    if (IsStartF)
+                    {
+                        timer.Start();
+                    }
+                }
             }
         }
 

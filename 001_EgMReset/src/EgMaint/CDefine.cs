@@ -20,7 +20,7 @@ namespace EgMaint
         public const uint ERR_GATHER_EXIST_TARGETFILE = 19;
 
         // 自身のタグ名ではありません
-        public const uint ERR_DLG_NOTTARGETTAG = 19;
+        public const uint ERR_DLG_NOTTARGETTAG = 25;
 
         // 自身のタグ名（Infomation）ではありません
         public const uint ERR_RETAIN_NOTTARGETTAG = 33;
