@@ -186,7 +186,7 @@ namespace EgMReset
                 // The state goes 1 (initialising), then 2 if a start message arrives meanwhile,
                 // then 3 once setup is complete. MsgHandler uses this to decide whether to start
                 // now or defer.
-                this.SetInitStatus(1);
+                this.SetInitStatus(CDefine.INIT_STS_INIT);
 
                 this._Main = Main;
 
@@ -247,13 +247,13 @@ namespace EgMReset
                     {
                         if (this.CheckInitRun() == true)
                         {
-                            this.SetInitStatus(3);
+                            this.SetInitStatus(CDefine.INIT_STS_INITEND);
                             // サービスの開始を受け入れるように
                             this.StartService();
                         }
                         // Reached on both paths, so a deferred start and a normal completion both end
                         // at state 3.
-                        this.SetInitStatus(3);
+                        this.SetInitStatus(CDefine.INIT_STS_INITEND);
                     }
                 }
                 else

@@ -189,15 +189,15 @@ namespace MtnReset
                 // Only single-bit levels get a label; a combined level writes an empty label.
                 switch (uiLevel)
                 {
-                    case 1: szlevel = "INF"; break;
+                    case INF: szlevel = "INF"; break;
                     //'警告
-                    case 2: szlevel = "CRT"; break;
+                    case CRT: szlevel = "CRT"; break;
                     //'エラー
-                    case 4: szlevel = "ERR"; break;
+                    case ERR: szlevel = "ERR"; break;
                     //'デバッグコード最小限
-                    case 8: szlevel = "DBG1"; break;
+                    case DBG1: szlevel = "DBG1"; break;
                     //'デバッグコード開発用
-                    case 16: szlevel = "DBG2"; break;
+                    case DBG2: szlevel = "DBG2"; break;
                     default: szlevel = ""; break;
                 }
                 using (StreamWriter sw = new StreamWriter(LogFilePath, true, Encoding.GetEncoding("UTF-8")))
