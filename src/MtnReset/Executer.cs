@@ -29,7 +29,7 @@ namespace MtnReset
         /// computer shuts down.
         /// </summary>
         private string ArgReset = "";          // コマンドライン引数から受け取るリセット系コマンド追加
-        private Boolean _bIsAdmin = new bool();
+        private Boolean _bIsAdmin = false;
         /// <summary>
         /// Command-line options are read before the INI file, but in execute the command-line value
         /// takes priority over the INI list.
@@ -52,7 +52,7 @@ namespace MtnReset
         {
             try
             {
-                string strListNum;
+                string strMode;
                 if (args.Length > 0)
                 {
                     for (int i = 0; i < args.Length; i++)
@@ -73,10 +73,8 @@ namespace MtnReset
                         }
                         if (arg.Contains(M_MODE))
                         {
-                            // M_EPATH has the same length as M_MODE, so this cuts off the "-m="
-                            // prefix.
-                            strListNum = arg.Substring(M_EPATH.Length);
-                            switch (strListNum)
+                            strMode = arg.Substring(M_MODE.Length);
+                            switch (strMode)
                             {
                                 // "-" means no reset; any unknown mode keeps the previous value,
                                 // normally empty.
@@ -216,9 +214,9 @@ namespace MtnReset
             try
             {
                 //セクション内のListの数を取得
-                int strListNum = _iniFile.fnIniStr(srSectionName, "Num", 0);
+                int listNum = _iniFile.fnIniStr(srSectionName, "Num", 0);
                 long i = 1;
-                for (i = 1; i <= strListNum; i++)
+                for (i = 1; i <= listNum; i++)
                 {
                     string strExecFilePath = _iniFile.fnIniStr(srSectionName, i.ToString(), "");
                     if (strExecFilePath.Length > 0)

@@ -87,25 +87,25 @@ namespace MtnReset
         /// </summary>
         private String fnStrSpt(String vaVal)
         {
-            String wkcc9;
+            String wkStr;
 
             // LastIndexOf means only the last ';' counts as the comment start, so "a;b;c" gives
             // "a;b"; a ';' at index 0 leaves an empty value.
             int s = vaVal.LastIndexOf(';');
             if (s > 0)
             {
-                wkcc9 = vaVal.Substring(0, s);
+                wkStr = vaVal.Substring(0, s);
             }
             else if (s == 0)
             {
-                wkcc9 = "";
+                wkStr = "";
             }
             else
             {
-                wkcc9 = vaVal;
+                wkStr = vaVal;
             }
-            wkcc9 = wkcc9.TrimEnd();
-            return wkcc9;
+            wkStr = wkStr.TrimEnd();
+            return wkStr;
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace MtnReset
         private string szLogFileName;
         private string szLogFilePath;
 
-        object Look = new object();
+        object Lock = new object();
 
         public bool Init(
                     string szLogName,
@@ -94,7 +94,7 @@ namespace MtnReset
         {
             try
             {
-                lock (this.Look)
+                lock (this.Lock)
                 {
                     if (!boInitComp)
                     {

@@ -7,8 +7,8 @@ namespace MtnReset
         /// </summary>
         static int Main(string[] args)
         {
-            Executer ret = new Executer(args);
-            return ret.execute();
+            Executer executer = new Executer(args);
+            return executer.execute();
         }
     }
     
