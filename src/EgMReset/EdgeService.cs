@@ -501,10 +501,8 @@ namespace EgMReset
             try
             {
                 object value = new object();
-                egTagDataType type = myTag.Type;
-                string name = myTag.TagName;
 
-                bool ret = GetTagValue(name, type, defvalue, ref value);
+                bool ret = GetTagValue(myTag.TagName, myTag.Type, defvalue, ref value);
                 if (ret == true)
                 {
                     myTag.Value = value;
